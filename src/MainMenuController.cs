@@ -77,6 +77,7 @@ public class MainMenuController : MonoBehaviour
         // listeners just added do not fire.
         ResetAudioSettings();
         RefreshDropdownLabels();
+        SetActivationKey(PlayerPrefs.GetString("ActivationKey"));
         Cursor.visible = true;
         // The loading fade and propeller spin scale by Time.deltaTime, which stays zero while
         // timeScale is 0.

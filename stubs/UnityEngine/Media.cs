@@ -1,0 +1,323 @@
+// A plain stand-in of the Unity engine, written for this project (not Unity's code).
+// Assets and devices: textures, materials, sprites, fonts, text assets, renderers, lights, cameras,
+// sound (AudioClip, AudioSource) and video (VideoPlayer). Nothing is drawn or decoded: the devices
+// hold their settings and tell the host (Engine.Log) what they play.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+        protected Texture() { }
+        public int width { get; protected set; }
+        public int height { get; protected set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
+    }
+
+    public sealed class Shader : Object
+    {
+        Shader() { }
+        public static Shader Find(string name) => new Shader { name = name };
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+        public Material(Shader shader) { name = shader != null ? shader.name : ""; }
+        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public void SetTexture(string propertyName, Texture value) => textures[propertyName] = value;
+        public Texture GetTexture(string propertyName) => textures.TryGetValue(propertyName, out Texture t) ? t : null;
+    }
+
+    public struct Rect
+    {
+        public float x, y, width, height;
+        public Rect(float x, float y, float width, float height)
+        {
+            this.x = x;
+            this.y = y;
+            this.width = width;
+            this.height = height;
+        }
+    }
+
+    public sealed class Sprite : Object
+    {
+        Sprite() { }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { name = texture?.name ?? "" };
+    }
+
+    public sealed class Font : Object
+    {
+        public Font(string name) { this.name = name; }
+    }
+
+    public class TextAsset : Object
+    {
+        public TextAsset(string text) { this.text = text ?? ""; }
+        public string text { get; }
+    }
+
+    public sealed class MeshRenderer : Component
+    {
+        public Material material { get; set; } // plain holder: no per-renderer copy is made
+    }
+
+    public sealed class Light : Behaviour
+    {
+        public Color color { get; set; } = Color.white;
+    }
+
+    public sealed class Camera : Behaviour
+    {
+        public float fieldOfView { get; set; } = 60f;
+
+        // The first enabled camera on an active object of the loaded scenes, or null.
+        public static Camera current
+        {
+            get
+            {
+                foreach (Camera c in Engine.cameras)
+                    if (c.onState && !c.destroyed) return c;
+                return null;
+            }
+        }
+    }
+
+    public sealed class AudioClip : Object
+    {
+        AudioClip() { }
+        public float length { get; private set; }
+
+        // The clip is named after the file; a WAV file's header gives its length.
+        internal static AudioClip FromFile(string path)
+        {
+            var clip = new AudioClip { name = Path.GetFileNameWithoutExtension(path) };
+            try { clip.length = WavLength(path); }
+            catch (Exception) { clip.length = 0; }
+            return clip;
+        }
+
+        static float WavLength(string path)
+        {
+            using var reader = new BinaryReader(File.OpenRead(path));
+            if (new string(reader.ReadChars(4)) != "RIFF") return 0;
+            reader.ReadInt32();
+            if (new string(reader.ReadChars(4)) != "WAVE") return 0;
+            int byteRate = 0;
+            while (reader.BaseStream.Position + 8 <= reader.BaseStream.Length)
+            {
+                string id = new string(reader.ReadChars(4));
+                int size = reader.ReadInt32();
+                long next = reader.BaseStream.Position + size + (size & 1);
+                if (id == "fmt ")
+                {
+                    reader.ReadInt16();
+                    reader.ReadInt16();
+                    reader.ReadInt32();
+                    byteRate = reader.ReadInt32();
+                }
+                else if (id == "data") return byteRate > 0 ? (float)size / byteRate : 0;
+                reader.BaseStream.Position = next;
+            }
+            return 0;
+        }
+    }
+
+    public sealed class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public float spatialBlend { get; set; }
+        public float dopplerLevel { get; set; } = 1f;
+        public float minDistance { get; set; } = 1f;
+
+        bool playing, paused;
+        double remaining; // unscaled seconds left of a clip that does not loop
+
+        public bool isPlaying => playing && !paused;
+
+        // A disabled or inactive source plays nothing, as in Unity.
+        public void Play()
+        {
+            if (!onState || clip == null) return;
+            playing = true;
+            paused = false;
+            remaining = clip.length;
+            Engine.Log.Add("sound " + clip.name);
+            if (!Engine.playingSources.Contains(this)) Engine.playingSources.Add(this);
+        }
+        public void Pause() { if (playing) paused = true; }
+        public void UnPause() { if (playing) paused = false; }
+        public void Stop() => StopSilently();
+        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (!onState || clip == null) return;
+            Engine.Log.Add("sound " + clip.name);
+        }
+
+        internal void StopSilently()
+        {
+            playing = false;
+            paused = false;
+        }
+
+        internal override void EngineEnable()
+        {
+            if (playOnAwake && clip != null) Play();
+        }
+        internal override void EngineDisable() => StopSilently();
+        internal override void OnCloned() => StopSilently();
+
+        internal static void Tick(float unscaledDelta)
+        {
+            List<AudioSource> list = Engine.playingSources;
+            for (int i = list.Count - 1; i >= 0; i--)
+            {
+                AudioSource s = list[i];
+                if (!s.playing || s.destroyed) { list.RemoveAt(i); continue; }
+                if (s.paused || s.loop) continue;
+                s.remaining -= unscaledDelta;
+                if (s.remaining <= 0)
+                {
+                    s.playing = false;
+                    list.RemoveAt(i);
+                }
+            }
+        }
+    }
+}
+
+namespace UnityEngine.Video
+{
+    public enum VideoSource { VideoClip, Url }
+    public enum VideoRenderMode { CameraFarPlane, CameraNearPlane, RenderTexture, MaterialOverride, APIOnly }
+    public enum VideoAudioOutputMode { None, AudioSource, Direct, APIOnly }
+
+    // Prepares an existing file on a later frame; then "plays" for StandInLength seconds of scaled time.
+    public sealed class VideoPlayer : Behaviour
+    {
+        internal const double StandInLength = 5.0;
+
+        public delegate void EventHandler(VideoPlayer source);
+        public delegate void ErrorEventHandler(VideoPlayer source, string message);
+        public event EventHandler prepareCompleted;
+        public event EventHandler loopPointReached;
+        public event ErrorEventHandler errorReceived;
+
+        public string url { get; set; } = "";
+        public VideoSource source { get; set; }
+        public VideoRenderMode renderMode { get; set; }
+        public VideoAudioOutputMode audioOutputMode { get; set; }
+        public ushort controlledAudioTrackCount { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public Texture texture { get; private set; }
+        public bool isPrepared { get; private set; }
+        public bool isPlaying { get; private set; }
+
+        bool preparing, playWhenPrepared;
+        double time;
+        int prepareFrame;
+        readonly Dictionary<ushort, AudioSource> targets = new Dictionary<ushort, AudioSource>();
+        readonly HashSet<ushort> enabledTracks = new HashSet<ushort>();
+
+        public void EnableAudioTrack(ushort trackIndex, bool enabled)
+        {
+            if (enabled) enabledTracks.Add(trackIndex);
+            else enabledTracks.Remove(trackIndex);
+        }
+        public void SetTargetAudioSource(ushort trackIndex, AudioSource source) => targets[trackIndex] = source;
+
+        public void Prepare()
+        {
+            if (isPrepared || preparing || !onState) return;
+            preparing = true;
+            prepareFrame = Time.frameCount;
+        }
+
+        public void Play()
+        {
+            if (!onState) return;
+            if (isPrepared) isPlaying = true;
+            else
+            {
+                playWhenPrepared = true;
+                Prepare();
+            }
+        }
+
+        public void Pause()
+        {
+            isPlaying = false;
+            playWhenPrepared = false;
+        }
+
+        public void Stop()
+        {
+            isPlaying = false;
+            preparing = false;
+            playWhenPrepared = false;
+            isPrepared = false;
+            time = 0;
+            texture = null;
+        }
+
+        internal override void EngineEnable()
+        {
+            if (playOnAwake && !string.IsNullOrEmpty(url)) Play();
+        }
+        internal override void EngineDisable() => Stop();
+        internal override void OnCloned() => Stop();
+
+        internal static void Tick()
+        {
+            foreach (VideoPlayer v in Engine.videos.ToArray())
+                if (v.onState && !v.destroyed) v.Advance();
+        }
+
+        void Advance()
+        {
+            if (preparing)
+            {
+                if (Time.frameCount <= prepareFrame) return;
+                preparing = false;
+                string path = url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? new Uri(url).LocalPath : url;
+                if (!string.IsNullOrEmpty(path) && File.Exists(path))
+                {
+                    isPrepared = true;
+                    time = 0;
+                    texture = new Texture2D(1280, 720) { name = Path.GetFileNameWithoutExtension(path) };
+                    bool play = playWhenPrepared;
+                    playWhenPrepared = false;
+                    if (play) isPlaying = true;
+                    prepareCompleted?.Invoke(this);
+                }
+                else
+                {
+                    playWhenPrepared = false;
+                    errorReceived?.Invoke(this, "Cannot read file " + url);
+                }
+                return;
+            }
+            if (!isPlaying) return;
+            time += Time.deltaTime;
+            if (time < StandInLength) return;
+            time = StandInLength;
+            isPlaying = false;
+            loopPointReached?.Invoke(this);
+        }
+    }
+}
