@@ -26,7 +26,7 @@ internal static class MenuScene
         Transform root = menuObject.transform;
 
         // Always on screen: the title, the tabs, the language switch and Exit.
-        Label(root, "Menu title", "Симулятор «Канатоход»", "BrideFen simulator");
+        Label(root, "Menu title", "Симулятор дронов", "Drone simulator");
         Button(root, "Fly", "Полёт", "Fly", menu.showFly);
         Button(root, "Settings", "Настройки", "Settings", menu.showSettings);
         Button(root, "Info", "Информация", "Info", menu.showInf);
