@@ -13,7 +13,8 @@ using UnityEngine.UI;
 /// centre; the landing gear reaches <see cref="StandHeight"/> below it. Colliders, bottom to top:
 /// cable detector (trigger, 0.05 below the gear, so it overlaps a cable the drone rests on),
 /// landing gear (solid), collision detector (trigger, 0.15 above the gear's bottom and wider than
-/// it: clear of the ground, a cable and its markers, but first to touch a wall).
+/// it: clear of the ground, a cable and its markers, but first to touch a wall). The Mobula has
+/// the landing gear only: its controller has no cable or collision detector.
 /// </remarks>
 internal static class Drones
 {
@@ -129,17 +130,14 @@ internal static class Drones
     static GameObject Part(string name, GameObject parent, Vector3 position) =>
         Wire.Make(name, parent.transform, position);
 
-    static GameObject Box(string name, GameObject parent, Vector3 position, Vector3 size, bool trigger)
+    static GameObject Trigger(string name, GameObject parent, Vector3 position, Vector3 size)
     {
         var part = Part(name, parent, position);
         var box = part.AddComponent<BoxCollider>();
         box.size = size;
-        box.isTrigger = trigger;
+        box.isTrigger = true;
         return part;
     }
-
-    static GameObject Trigger(string name, GameObject parent, Vector3 position, Vector3 size) =>
-        Box(name, parent, position, size, true);
 
     /// <summary>
     /// A camera child whose world rotation, while the drone stands level, is the given one
@@ -159,14 +157,14 @@ internal static class Drones
         internal readonly GameObject Root, Accelerometer, TargetPoint, Fire, StickLeft, StickRight, Warning;
         internal readonly GameObject[] Cameras, Propellers, Gimbal;
         readonly GameObject hud;
-        GameObject cableDetector;
 
         internal Kit(string name, float mass, float drag, int propellers, bool gimbal = false)
         {
             Root = Engine.CreatePrefab(name);
             Root.transform.localRotation = Level;
             Accelerometer = Part("Accelerometer", Root, Vector3.zero);
-            // Reads world rotation: identity while the drone stands level.
+            // Read as a world rotation: identity while the drone stands level (on a spawn point
+            // that is not turned; a turn about y leaves the tilt angles the controllers read at 0).
             Accelerometer.transform.localRotation = Quaternion.Inverse(Level);
             TargetPoint = Part("Target point", Root, Vector3.zero);
             Fire = Part("Fire", Root, new Vector3(0, 0, 0.1f));
@@ -240,23 +238,22 @@ internal static class Drones
         /// <summary>A HUD text in the top-left column.</summary>
         internal Text Hud(string name, string text, int row)
         {
-            var text_ = Part(name, hud, new Vector3(-400, 250 - 30 * row, 0)).AddComponent<Text>();
-            text_.text = text;
-            return text_;
+            var label = Part(name, hud, new Vector3(-400, 250 - 30 * row, 0)).AddComponent<Text>();
+            label.text = text;
+            return label;
         }
 
         /// <summary>
-        /// Adds the controller first, so that on the copies its Start (which finds the scene's
-        /// notice objects) runs before that of the CollisionDetect script reading them.
+        /// Called before the CollisionDetect child is made, so that on the copies the controller's
+        /// Start (which finds the scene's notice objects) runs before the one reading them.
         /// </summary>
         internal T Controller<T>() where T : MonoBehaviour => Root.AddComponent<T>();
 
         internal GameObject CableDetector(bool antiIce)
         {
-            cableDetector = Trigger("Cable detector", Root, new Vector3(0, 0, -StandHeight),
-                new Vector3(0.5f, 0.3f, 0.1f));
-            cableDetector.AddComponent<CableTriggerController>().Set("drone", Root).Set("antiIce", antiIce);
-            return cableDetector;
+            var detector = Trigger("Cable detector", Root, new Vector3(0, 0, -StandHeight), new Vector3(0.5f, 0.3f, 0.1f));
+            detector.AddComponent<CableTriggerController>().Set("drone", Root).Set("antiIce", antiIce);
+            return detector;
         }
 
         internal void CollisionDetector<T>() where T : MonoBehaviour =>

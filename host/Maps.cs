@@ -9,10 +9,14 @@ using UnityEngine.UI;
 /// </summary>
 /// <remarks>
 /// A drone stands with its root <see cref="Drones.StandHeight"/> above what it stands on, nose
-/// toward world -x; ↑ on a cable walks it along its nose. Railway: pad at (-77.397, -0.98 top,
-/// 9.466), contact wires along x at top y 11, the marked sections start at x -82. Forest: pad at
-/// (-4.018, 0.02 top, -7.132), the power line along z with towers at the ice-zone bounds and six
-/// phases at top y 15, x -10 … -20.
+/// toward world -x (Forest: -z); ↑ on a cable walks it along its nose.
+/// Railway: pad at (-77.397, -0.98 top, 9.466) (drone y -0.78), ceiling 25; two contact wires
+/// along x at top y 11 (11.78 above the pad) from x -79.5 to -350, at z 9.466 and 13.966; the
+/// marked section is 100 markers over x -82 … -101.8 of the first.
+/// Forest: pad at (-4.018, 0.02 top, -7.132) (drone y 0.22), ceiling 30; the power line along z,
+/// towers at the ice-zone bounds, six phases at top y 15, x -10 … -20; the markers or ice of the
+/// spawn's span cover z -3 … -13.9.
+/// Gym and Hangar: floor y 0, pad at x 9 / 12, ceiling 7 / 10, stars about 3 m up.
 /// </remarks>
 internal static class Maps
 {
@@ -102,14 +106,15 @@ internal static class Maps
                     Insulator(new Vector3(x, ForestCable, Towers[5]));
                 if (span != 0)
                     continue;
-                var start = new Vector3(x, ForestCable - 0.02f, -2);
-                var step = new Vector3(0, 0, -0.25f);
+                // 11 m beside the pad (z -3 … -13.9), short enough to walk without a perfect heading.
+                var start = new Vector3(x, ForestCable - 0.02f, -3);
+                var step = new Vector3(0, 0, -0.12f);
                 if (winter)
                     Row(Wire.Make($"Phase {phase + 1} ice", ices[span].transform, start).transform,
-                        "Ice", "CableIce", 92, step, new Vector3(0.12f, 0.12f, 0.2f));
+                        "Ice", "CableIce", 92, step, new Vector3(0.12f, 0.12f, 0.1f));
                 else
                     Row(Wire.Make($"Phase {phase + 1} markers", null, start).transform,
-                        "Cable marker", "CableMarker", 92, step, new Vector3(0.08f, 0.08f, 0.1f));
+                        "Cable marker", "CableMarker", 92, step, new Vector3(0.08f, 0.08f, 0.08f));
             }
         }
 
@@ -157,9 +162,11 @@ internal static class Maps
         }
         guide.Set("nextText", stage.Label("Next hint", stage.UiRoot, new Vector3(0, -120, 0), false,
             "Нажмите Enter, чтобы продолжить", "Press Enter to continue").gameObject);
+        // The stars belong to the guide: hidden with it in free flight, where a Pauk (whose collision
+        // detector does not skip checkpoints) would crash on them.
         for (int i = 0; i < stars.Length; i++)
         {
-            var star = Wire.Make($"Star {i + 1}", null, stars[i]);
+            var star = Wire.Make($"Star {i + 1}", guide.transform, stars[i]);
             star.tag = "Checkpoint";
             var box = star.AddComponent<BoxCollider>();
             box.size = new Vector3(1.5f, 1.5f, 1.5f);
@@ -222,9 +229,12 @@ internal static class Maps
             var operatorCamera = Look("Operator camera", pad + new Vector3(4, 1.7f, 4), pad);
             operatorCamera.AddComponent<Camera>();
             operatorCamera.AddComponent<PlayerController>();
+            // Its turn is kept in rotX (yaw) and rotY (minus pitch), which it applies once active.
             var free = Look("Free camera", pad + new Vector3(8, 5, 0), pad);
             free.AddComponent<Camera>().enabled = false;
-            free.AddComponent<FreeCameraController>().Set("speed", 30f).Set("sens", 2f);
+            Vector3 turn = free.transform.eulerAngles;
+            free.AddComponent<FreeCameraController>().Set("speed", 30f).Set("sens", 2f)
+                .Set("rotX", turn.y).Set("rotY", -turn.x);
         }
 
         internal GameObject Ui(string name, Vector3 position) => Wire.Make(name, UiRoot, position);

@@ -53,7 +53,6 @@ public class MissionInspection : MonoBehaviour
                 {
                     missionStep++;
                     updateText();
-                    experience += drone.GetComponent<DroneControllerStrekoza>().cableDetector.GetComponent<CableTriggerController>().landExp;
                 }
                 break;
 

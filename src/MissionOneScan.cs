@@ -52,7 +52,6 @@ public class MissionOneScan : MonoBehaviour
                 {
                     missionStep += 1;
                     updateText();
-                    experience += drone.GetComponent<DroneControllerStrekoza>().cableDetector.GetComponent<CableTriggerController>().landExp;
                 }
                 break;
                 
