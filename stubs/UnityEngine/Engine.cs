@@ -26,7 +26,6 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> scripts = new List<MonoBehaviour>();
         internal static readonly List<Camera> cameras = new List<Camera>();
         internal static readonly List<Video.VideoPlayer> videos = new List<Video.VideoPlayer>();
-        internal static readonly List<AudioSource> playingSources = new List<AudioSource>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(Object obj, double due)> pendingDestroys = new List<(Object, double)>();
         static readonly List<SceneEntry> sceneList = new List<SceneEntry>();
@@ -57,7 +56,6 @@ namespace UnityEngine
             scripts.Clear();
             cameras.Clear();
             videos.Clear();
-            playingSources.Clear();
             coroutines.Clear();
             pendingDestroys.Clear();
             sceneList.Clear();
@@ -185,7 +183,6 @@ namespace UnityEngine
             }
             Dispatch(MsgKind.Update);
             ResumeCoroutines(false);
-            AudioSource.Tick(Time.unscaledDeltaTime);
             Video.VideoPlayer.Tick();
             Dispatch(MsgKind.LateUpdate);
             ResumeCoroutines(true);
@@ -404,7 +401,6 @@ namespace UnityEngine
             scripts.RemoveAll(s => s.destroyed);
             cameras.RemoveAll(c => c.destroyed);
             videos.RemoveAll(v => v.destroyed);
-            playingSources.RemoveAll(a => a.destroyed);
             coroutines.RemoveAll(c => c.done);
             PhysicsWorld.Compact();
         }
@@ -498,8 +494,8 @@ namespace UnityEngine
                 r.anchorMin = sr.anchorMin;
                 r.anchorMax = sr.anchorMax;
                 r.pivot = sr.pivot;
-                r.anchoredPosition = sr.anchoredPosition;
-                r.sizeDelta = sr.sizeDelta;
+                r.offsetMin = sr.offsetMin;
+                r.offsetMax = sr.offsetMax;
             }
             Transform tt = go.transform;
             tt.lpos = st.lpos;

@@ -34,7 +34,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         public Material(Shader shader) { name = shader != null ? shader.name : ""; }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public void SetTexture(string propertyName, Texture value) => textures[propertyName] = value;
         public Texture GetTexture(string propertyName) => textures.TryGetValue(propertyName, out Texture t) ? t : null;
     }
@@ -97,41 +96,9 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         AudioClip() { }
-        public float length { get; private set; }
 
-        // The clip is named after the file; a WAV file's header gives its length.
-        internal static AudioClip FromFile(string path)
-        {
-            var clip = new AudioClip { name = Path.GetFileNameWithoutExtension(path) };
-            try { clip.length = WavLength(path); }
-            catch (Exception) { clip.length = 0; }
-            return clip;
-        }
-
-        static float WavLength(string path)
-        {
-            using var reader = new BinaryReader(File.OpenRead(path));
-            if (new string(reader.ReadChars(4)) != "RIFF") return 0;
-            reader.ReadInt32();
-            if (new string(reader.ReadChars(4)) != "WAVE") return 0;
-            int byteRate = 0;
-            while (reader.BaseStream.Position + 8 <= reader.BaseStream.Length)
-            {
-                string id = new string(reader.ReadChars(4));
-                int size = reader.ReadInt32();
-                long next = reader.BaseStream.Position + size + (size & 1);
-                if (id == "fmt ")
-                {
-                    reader.ReadInt16();
-                    reader.ReadInt16();
-                    reader.ReadInt32();
-                    byteRate = reader.ReadInt32();
-                }
-                else if (id == "data") return byteRate > 0 ? (float)size / byteRate : 0;
-                reader.BaseStream.Position = next;
-            }
-            return 0;
-        }
+        // The clip is named after the file.
+        internal static AudioClip FromFile(string path) => new AudioClip { name = Path.GetFileNameWithoutExtension(path) };
     }
 
     public sealed class AudioSource : Behaviour
@@ -144,8 +111,8 @@ namespace UnityEngine
         public float dopplerLevel { get; set; } = 1f;
         public float minDistance { get; set; } = 1f;
 
+        // Playing until stopped: the stand-in plays no sound, so a clip has no length.
         bool playing, paused;
-        double remaining; // unscaled seconds left of a clip that does not loop
 
         public bool isPlaying => playing && !paused;
 
@@ -155,14 +122,11 @@ namespace UnityEngine
             if (!onState || clip == null) return;
             playing = true;
             paused = false;
-            remaining = clip.length;
             Engine.Log.Add("sound " + clip.name);
-            if (!Engine.playingSources.Contains(this)) Engine.playingSources.Add(this);
         }
         public void Pause() { if (playing) paused = true; }
         public void UnPause() { if (playing) paused = false; }
         public void Stop() => StopSilently();
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (!onState || clip == null) return;
@@ -181,23 +145,6 @@ namespace UnityEngine
         }
         internal override void EngineDisable() => StopSilently();
         internal override void OnCloned() => StopSilently();
-
-        internal static void Tick(float unscaledDelta)
-        {
-            List<AudioSource> list = Engine.playingSources;
-            for (int i = list.Count - 1; i >= 0; i--)
-            {
-                AudioSource s = list[i];
-                if (!s.playing || s.destroyed) { list.RemoveAt(i); continue; }
-                if (s.paused || s.loop) continue;
-                s.remaining -= unscaledDelta;
-                if (s.remaining <= 0)
-                {
-                    s.playing = false;
-                    list.RemoveAt(i);
-                }
-            }
-        }
     }
 }
 

@@ -391,39 +391,14 @@ namespace UnityEngine
         }
     }
 
-    // UI rectangle: plain holders; offsets follow anchoredPosition, sizeDelta and pivot as in Unity.
+    // UI rectangle: plain holders (no layout).
     public sealed class RectTransform : Transform
     {
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 anchoredPosition;
-        public Vector2 sizeDelta = new Vector2(100, 100);
+        public Vector2 offsetMin, offsetMax;
 
         internal RectTransform() { }
-
-        public Vector2 offsetMin
-        {
-            get => anchoredPosition - new Vector2(sizeDelta.x * pivot.x, sizeDelta.y * pivot.y);
-            set
-            {
-                Vector2 max = offsetMax;
-                SetOffsets(value, max);
-            }
-        }
-        public Vector2 offsetMax
-        {
-            get => offsetMin + sizeDelta;
-            set
-            {
-                Vector2 min = offsetMin;
-                SetOffsets(min, value);
-            }
-        }
-        void SetOffsets(Vector2 min, Vector2 max)
-        {
-            sizeDelta = max - min;
-            anchoredPosition = min + new Vector2(sizeDelta.x * pivot.x, sizeDelta.y * pivot.y);
-        }
     }
 }

@@ -143,7 +143,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { EnsureLoaded(); values[key] = value; }
         public static void SetFloat(string key, float value) { EnsureLoaded(); values[key] = value; }
         public static void SetString(string key, string value) { EnsureLoaded(); values[key] = value ?? ""; }
-        public static bool HasKey(string key) { EnsureLoaded(); return values.ContainsKey(key); }
     }
 
     public static class Application
