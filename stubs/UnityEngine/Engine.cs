@@ -27,7 +27,7 @@ namespace UnityEngine
         internal static readonly List<Camera> cameras = new List<Camera>();
         internal static readonly List<Video.VideoPlayer> videos = new List<Video.VideoPlayer>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<(Object obj, double due)> pendingDestroys = new List<(Object, double)>();
+        static readonly List<Object> pendingDestroys = new List<Object>();
         static readonly List<SceneEntry> sceneList = new List<SceneEntry>();
         static bool needCompact;
         internal static int suspend; // > 0: new scripts wait for their Awake (scene build, Instantiate)
@@ -186,13 +186,11 @@ namespace UnityEngine
             Video.VideoPlayer.Tick();
             Dispatch(MsgKind.LateUpdate);
             ResumeCoroutines(true);
-            for (int i = 0; i < pendingDestroys.Count; i++)
-            {
-                if (pendingDestroys[i].due > Time.clock + 1e-7) continue;
-                Object target = pendingDestroys[i].obj;
-                pendingDestroys.RemoveAt(i--);
+            // Destroys asked for while destroying wait for the next frame.
+            Object[] destroys = pendingDestroys.ToArray();
+            pendingDestroys.Clear();
+            foreach (Object target in destroys)
                 DestroyNow(target);
-            }
             if (pendingLoad >= 0)
             {
                 int index = pendingLoad;
@@ -234,7 +232,7 @@ namespace UnityEngine
             foreach (GameObject go in objects.ToArray())
                 if (!go.destroyed && go.owner != PrefabOwner && go.owner != KeptOwner && go.transform.parentField == null)
                     DestroyNow(go);
-            pendingDestroys.RemoveAll(p => p.obj.destroyed);
+            pendingDestroys.RemoveAll(p => p.destroyed);
             Compact();
             activeIndex = index;
             activeHandle = ++lastHandle;
@@ -329,7 +327,7 @@ namespace UnityEngine
                 {
                     Call(m, MsgKind.OnDisable, null);
                     // Deactivation and destruction stop coroutines; disabling the script does not.
-                    if (m.dying || m.go.dying || !m.go.activeInHierarchy) StopCoroutines(m, c => true);
+                    if (m.dying || m.go.dying || !m.go.activeInHierarchy) StopCoroutines(m);
                 }
             }
         }
@@ -337,11 +335,7 @@ namespace UnityEngine
         static bool IsActive(Behaviour b) =>
             !b.dying && !b.go.dying && b.go.owner != PrefabOwner && b.go.activeInHierarchy;
 
-        internal static void ScheduleDestroy(Object obj, float delay)
-        {
-            double due = delay > 0 ? Time.clock + delay : double.NegativeInfinity;
-            pendingDestroys.Add((obj, due));
-        }
+        internal static void ScheduleDestroy(Object obj) => pendingDestroys.Add(obj);
 
         internal static void DestroyNow(Object obj)
         {
@@ -389,7 +383,7 @@ namespace UnityEngine
         static void Retire(Component c)
         {
             c.destroyed = true;
-            if (c is MonoBehaviour m) StopCoroutines(m, x => true);
+            if (c is MonoBehaviour m) StopCoroutines(m);
             if (c is AudioSource a) a.StopSilently();
         }
 
@@ -667,7 +661,7 @@ namespace UnityEngine
 
         // ---- coroutines ----
 
-        internal const int WaitFrame = 0, WaitSeconds = 1, WaitEndOfFrame = 2, WaitRoutine = 3;
+        internal const int WaitFrame = 0, WaitSeconds = 1, WaitEndOfFrame = 2;
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -677,8 +671,7 @@ namespace UnityEngine
                 Debug.LogWarning("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive");
                 return null;
             }
-            var co = new Coroutine { owner = owner };
-            co.stack.Push(routine);
+            var co = new Coroutine { owner = owner, routine = routine };
             coroutines.Add(co);
             Step(co);
             return co;
@@ -686,45 +679,32 @@ namespace UnityEngine
 
         static void Step(Coroutine co)
         {
-            while (!co.done)
+            bool more;
+            try { more = co.routine.MoveNext(); }
+            catch (Exception e)
             {
-                IEnumerator top = co.stack.Peek();
-                bool more;
-                try { more = top.MoveNext(); }
-                catch (Exception e)
-                {
-                    co.done = true;
-                    Report(co.owner.GetType().Name + " coroutine", e);
-                    return;
-                }
-                if (!more)
-                {
-                    co.stack.Pop();
-                    if (co.stack.Count == 0) co.done = true;
-                    continue;
-                }
-                co.yieldFrame = Time.frameCount;
-                switch (top.Current)
-                {
-                    case WaitForSeconds w:
-                        co.wait = WaitSeconds;
-                        co.resumeTime = Time.clock + w.seconds;
-                        return;
-                    case WaitForEndOfFrame _:
-                        co.wait = WaitEndOfFrame;
-                        return;
-                    case Coroutine other:
-                        if (other.done) continue;
-                        co.wait = WaitRoutine;
-                        co.waitFor = other;
-                        return;
-                    case IEnumerator nested:
-                        co.stack.Push(nested);
-                        continue;
-                    default:
-                        co.wait = WaitFrame;
-                        return;
-                }
+                co.done = true;
+                Report(co.owner.GetType().Name + " coroutine", e);
+                return;
+            }
+            if (!more)
+            {
+                co.done = true;
+                return;
+            }
+            co.yieldFrame = Time.frameCount;
+            switch (co.routine.Current)
+            {
+                case WaitForSeconds w:
+                    co.wait = WaitSeconds;
+                    co.resumeTime = Time.clock + w.seconds;
+                    break;
+                case WaitForEndOfFrame _:
+                    co.wait = WaitEndOfFrame;
+                    break;
+                default:
+                    co.wait = WaitFrame;
+                    break;
             }
         }
 
@@ -738,16 +718,15 @@ namespace UnityEngine
                 bool ready;
                 if (endOfFrame) ready = c.wait == WaitEndOfFrame;
                 else if (c.wait == WaitFrame) ready = Time.frameCount > c.yieldFrame;
-                else if (c.wait == WaitSeconds) ready = Time.frameCount > c.yieldFrame && Time.clock + 1e-6 >= c.resumeTime;
-                else ready = c.wait == WaitRoutine && c.waitFor.done;
+                else ready = c.wait == WaitSeconds && Time.frameCount > c.yieldFrame && Time.clock + 1e-6 >= c.resumeTime;
                 if (ready) Step(c);
             }
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, Predicate<Coroutine> which)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine c in coroutines)
-                if (ReferenceEquals(c.owner, owner) && !c.done && which(c))
+                if (ReferenceEquals(c.owner, owner) && !c.done)
                 {
                     c.done = true;
                     needCompact = true;

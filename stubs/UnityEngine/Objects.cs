@@ -31,11 +31,10 @@ namespace UnityEngine
         public override int GetHashCode() => id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj)
         {
             if (obj is null || obj.destroyed) return;
-            Engine.ScheduleDestroy(obj, t);
+            Engine.ScheduleDestroy(obj);
         }
 
         // Only root objects (or components on root objects) are kept, as in Unity.
@@ -231,11 +230,10 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal int wait;           // Engine.WaitFrame / WaitSeconds / WaitEndOfFrame / WaitRoutine
+        internal IEnumerator routine;
+        internal int wait;           // Engine.WaitFrame / WaitSeconds / WaitEndOfFrame
         internal int yieldFrame;
         internal double resumeTime;
-        internal Coroutine waitFor;
         internal bool done;
         internal Coroutine() { }
     }
