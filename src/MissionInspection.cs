@@ -221,11 +221,11 @@ public class MissionInspection : MonoBehaviour
                 {
                     if (secs >= 10)
                     {
-                        timeText.text = "Затрачено: " + mins.ToString() + ":" + secs.ToString() + "." + mlsecs.ToString() + " c";
+                        timeText.text = "Затрачено: " + mins.ToString() + ":" + secs.ToString() + "." + mlsecs.ToString("000") + " c";
                     }
                     else
                     {
-                        timeText.text = "Затрачено: " + mins.ToString() + ":0" + secs.ToString() + "." + mlsecs.ToString() + " c";
+                        timeText.text = "Затрачено: " + mins.ToString() + ":0" + secs.ToString() + "." + mlsecs.ToString("000") + " c";
                     }
 
                     expText.text = "Набрано: " + experience.ToString() + "exp";
@@ -235,14 +235,14 @@ public class MissionInspection : MonoBehaviour
                 {
                     if (secs >= 10)
                     {
-                        timeText.text = "Time: " + mins.ToString() + ":" + secs.ToString() + "." + mlsecs.ToString() + " s";
+                        timeText.text = "Time: " + mins.ToString() + ":" + secs.ToString() + "." + mlsecs.ToString("000") + " s";
                     }
                     else
                     {
-                        timeText.text = "Time: " + mins.ToString() + ":0" + secs.ToString() + "." + mlsecs.ToString() + " s";
+                        timeText.text = "Time: " + mins.ToString() + ":0" + secs.ToString() + "." + mlsecs.ToString("000") + " s";
                     }
 
-                    expText.text = "Набрано: " + experience.ToString() + "exp";
+                    expText.text = "Dialed: " + experience.ToString() + "exp";
                     gradeText.text = "Grade: 10/10";
                 }
                 SimulatorAudio.ShowMissionResults(endMissionMenu);

@@ -247,11 +247,11 @@ public class MissionLand : MonoBehaviour
                 {
                     if (secs >= 10)
                     {
-                        timeText.text = "Затрачено: " + mins.ToString() + ":" + secs.ToString() + "." + mlsecs.ToString() + " c";
+                        timeText.text = "Затрачено: " + mins.ToString() + ":" + secs.ToString() + "." + mlsecs.ToString("000") + " c";
                     }
                     else
                     {
-                        timeText.text = "Затрачено: " + mins.ToString() + ":0" + secs.ToString() + "." + mlsecs.ToString() + " c";
+                        timeText.text = "Затрачено: " + mins.ToString() + ":0" + secs.ToString() + "." + mlsecs.ToString("000") + " c";
                     }
                     
                     expText.text = "Набрано: 800exp";
@@ -261,11 +261,11 @@ public class MissionLand : MonoBehaviour
                 {
                     if (secs >= 10)
                     {
-                        timeText.text = "Time: " + mins.ToString() + ":" + secs.ToString() + "." + mlsecs.ToString() + " s";
+                        timeText.text = "Time: " + mins.ToString() + ":" + secs.ToString() + "." + mlsecs.ToString("000") + " s";
                     }
                     else
                     {
-                        timeText.text = "Time: " + mins.ToString() + ":0" + secs.ToString() + "." + mlsecs.ToString() + " s";
+                        timeText.text = "Time: " + mins.ToString() + ":0" + secs.ToString() + "." + mlsecs.ToString("000") + " s";
                     }
                     
                     expText.text = "Dialed: 800exp";

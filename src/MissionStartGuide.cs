@@ -415,22 +415,22 @@ public class MissionStartGuide : MonoBehaviour
                     // Seconds below 10 get a leading zero.
                     if (secs >= 10)
                     {
-                        timeText.text = "Затрачено: " + mins.ToString() + ":" + secs.ToString() + "." + mlsecs.ToString() + " c";
+                        timeText.text = "Затрачено: " + mins.ToString() + ":" + secs.ToString() + "." + mlsecs.ToString("000") + " c";
                     }
                     else
                     {
-                        timeText.text = "Затрачено: " + mins.ToString() + ":0" + secs.ToString() + "." + mlsecs.ToString() + " c";
+                        timeText.text = "Затрачено: " + mins.ToString() + ":0" + secs.ToString() + "." + mlsecs.ToString("000") + " c";
                     }
                 }
                 else
                 {
                     if (secs >= 10)
                     {
-                        timeText.text = "Time: " + mins.ToString() + ":" + secs.ToString() + "." + mlsecs.ToString() + " s";
+                        timeText.text = "Time: " + mins.ToString() + ":" + secs.ToString() + "." + mlsecs.ToString("000") + " s";
                     }
                     else
                     {
-                        timeText.text = "Time: " + mins.ToString() + ":0" + secs.ToString() + "." + mlsecs.ToString() + " s";
+                        timeText.text = "Time: " + mins.ToString() + ":0" + secs.ToString() + "." + mlsecs.ToString("000") + " s";
                     }
                 }
                 SimulatorAudio.ShowMissionResults(endMissionMenu);

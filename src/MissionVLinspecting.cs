@@ -141,18 +141,18 @@ public class MissionVLinspecting : MonoBehaviour
                 int msec = (int)Mathf.Floor((Time.time - startTime - min * 60 - sec) * 1000f);
                 if (language == 0) {
                     if (sec >= 10)
-                        timeText.text = "Затрачено: " + min + ":" + sec + "." + msec + " c";
+                        timeText.text = "Затрачено: " + min + ":" + sec + "." + msec.ToString("000") + " c";
                     else
-                        timeText.text = "Затрачено: " + min + ":0" + sec + "." + msec + " c";
+                        timeText.text = "Затрачено: " + min + ":0" + sec + "." + msec.ToString("000") + " c";
                     expText.text = "Набрано: " + experience + "exp";
                     gradeText.text = "Оценка: 10/10";
                 }
                 else {
                     if (sec >= 10)
-                        timeText.text = "Time: " + min + ":" + sec + "." + msec + " s";
+                        timeText.text = "Time: " + min + ":" + sec + "." + msec.ToString("000") + " s";
                     else
-                        timeText.text = "Time: " + min + ":0" + sec + "." + msec + " s";
-                    expText.text = "Набрано: " + experience + "exp";
+                        timeText.text = "Time: " + min + ":0" + sec + "." + msec.ToString("000") + " s";
+                    expText.text = "Dialed: " + experience + "exp";
                     gradeText.text = "Grade: 10/10";
                 }
                 SimulatorAudio.ShowMissionResults(endMissionMenu);
