@@ -108,7 +108,7 @@ internal static class MenuScene
         Text[] channelTexts = Array.ConvertAll(new[] { "Throttle", "Yaw", "Pitch", "Roll" }, name => Label(channels.transform, name, ""));
         var calibration = controller.AddComponent<ControllerCalibrate>();
         Button calibrate = Button(c, "Calibrate", "Калибровать", null, calibration.ToggleCalibration);
-        calibration.Set("channelTexts", channelTexts).Set("calibrateButton", calibrate)
+        calibration.Set("channelTexts", channelTexts)
             .Set("calibrateLabel", calibrate.GetComponent<Text>())
             .Set("applyButton", Button(c, "Apply controller", "Применить", "Apply", calibration.ApplyCalibration))
             .Set("saveButton", Button(c, "Save controller", "Сохранить", "Save", calibration.SaveCalibration));

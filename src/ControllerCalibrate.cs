@@ -10,7 +10,6 @@ using UnityEngine.UI;
 public class ControllerCalibrate : MonoBehaviour
 {
     [SerializeField] private Text[] channelTexts;
-    [SerializeField] private Button calibrateButton;
     [SerializeField] private Text calibrateLabel;
     [SerializeField] private Button applyButton;
     [SerializeField] private Button saveButton;
