@@ -18,7 +18,7 @@ public static class Game
         DronePrefabs = Drones.Build();
         Action[] builds =
         {
-            MenuScene.Build, () => Maps.BuildRailway(DronePrefabs), Maps.BuildForest, Maps.BuildGym, Maps.BuildHangar
+            MenuScene.Build, Maps.BuildRailway, Maps.BuildForest, Maps.BuildGym, Maps.BuildHangar
         };
         for (int i = 0; i < builds.Length; i++)
             Engine.RegisterScene(SceneNames[i], builds[i]);

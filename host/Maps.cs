@@ -26,7 +26,7 @@ internal static class Maps
     static readonly float[] RailWires = { 9.466f, 13.966f };
     static readonly float[] Towers = { 20, -100, -200, -300, -400, -520 };
 
-    internal static void BuildRailway(GameObject[] drones)
+    internal static void BuildRailway()
     {
         var stage = new Stage(RailPad, 25, true);
         Material grass = Mat("Grass"), ballast = Mat("Ballast"), bark = Mat("Tree bark"), branch = Mat("Tree branch");
@@ -56,7 +56,7 @@ internal static class Maps
         var oneScan = stage.Mission<MissionOneScan>().Set("cableMarker", marker);
         var inspection = stage.Mission<MissionInspection>().Set("cableMarker", marker);
         var managers = new[] { land.gameObject, oneScan.gameObject, inspection.gameObject };
-        stage.Loader<LoadLocationRailway>(drones, managers)
+        stage.Loader<LoadLocationRailway>(managers)
             .Set("grassMaterial", grass).Set("ballastMaterial", ballast)
             .Set("treeBarkMaterial", bark).Set("treeBranch", branch)
             .Set("summer", Textures("summer", grass, ballast, bark, branch))
@@ -119,7 +119,7 @@ internal static class Maps
         }
 
         var managers = new[] { stage.Mission<MissionVLdeicing>().gameObject, stage.Mission<MissionVLinspecting>().gameObject };
-        stage.Loader<LoadLocationVL>(Game.DronePrefabs, managers)
+        stage.Loader<LoadLocationVL>(managers)
             .Set("seasonMaterials", new[] { grass, bark, branch })
             .Set("summer", Textures("summer", grass, bark, branch))
             .Set("winter", Textures("winter", grass, bark, branch))
@@ -173,7 +173,7 @@ internal static class Maps
             box.isTrigger = true;
             star.AddComponent<CheckpointTriggerController>().Set("mission", guide);
         }
-        stage.Loader<LoadLocationHangar>(Game.DronePrefabs, null).Set("missionManager", guide.gameObject);
+        stage.Loader<LoadLocationHangar>(null).Set("missionManager", guide.gameObject);
     }
 
     /// <summary>
@@ -271,11 +271,11 @@ internal static class Maps
         }
 
         /// <summary>The scene's loader, wired with what all three loaders share.</summary>
-        internal T Loader<T>(GameObject[] drones, GameObject[] managers) where T : MonoBehaviour
+        internal T Loader<T>(GameObject[] managers) where T : MonoBehaviour
         {
             var loader = Wire.Make("Location loader").AddComponent<T>()
                 .Set("fpsCounter", fps).Set("missionText", missionText)
-                .Set("drones", drones).Set("droneSpawnPoint", spawn);
+                .Set("drones", Game.DronePrefabs).Set("droneSpawnPoint", spawn);
             if (managers != null)   // the outdoor loaders
                 loader.Set("missionManagers", managers).Set("sun", sun).Set("rain", rain).Set("snow", snow);
             return loader;
