@@ -592,8 +592,6 @@ namespace UnityEngine
             return null;
         }
 
-        internal static bool HasMessage(MonoBehaviour s, MsgKind kind) => s.messages.methods[(int)kind] != null;
-
         internal static void Call(MonoBehaviour s, MsgKind kind, object argument)
         {
             MethodInfo m = s.messages.methods[(int)kind];
