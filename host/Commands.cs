@@ -7,12 +7,13 @@ using UnityEngine.UI;
 /// <summary>
 /// The player's commands (DESIGN.md, "The start"). Each runs in-process and returns what changed on
 /// screen: the active texts that are new or changed since the last output, then what the engine
-/// was told (sounds, URLs, scenes, quit).
+/// was told (sounds, URLs, scenes, quit), then the camera that shows the picture when it changed.
 /// </summary>
 public static class Commands
 {
-    // The texts on screen at the last output.
+    // The texts on screen and the camera that showed them at the last output.
     static Dictionary<Text, string> shown = new Dictionary<Text, string>();
+    static Camera view;
 
     public static string Execute(string line)
     {
@@ -69,11 +70,13 @@ public static class Commands
                 return null;
             case "show":
                 return null;
+            case "look":
+                return Look(rest);
             case "quit":
                 Application.Quit();
                 return null;
             default:
-                return $"unknown command {verb} (click, set, key, hold, axis, wait, show, quit)";
+                return $"unknown command {verb} (click, set, key, hold, axis, wait, show, look, quit)";
         }
         Engine.Frame();
         return null;
@@ -116,6 +119,50 @@ public static class Commands
         return $"no active dropdown, slider or toggle named {SplitNumber(rest, out _) ?? rest}";
     }
 
+    /// <summary>
+    /// Each object of that name (any case, shown or hidden): its state, local pose and parent, then
+    /// what it shows. Reads only: runs no frame.
+    /// </summary>
+    static string Look(string name)
+    {
+        var lines = new List<string>();
+        foreach (GameObject obj in Engine.SceneObjects())
+        {
+            if (!string.Equals(obj.name, name, StringComparison.OrdinalIgnoreCase))
+                continue;
+            Transform t = obj.transform;
+            Vector3 turn = t.localEulerAngles;
+            var line = new List<string>
+            {
+                $"{obj.name}: {(obj.activeInHierarchy ? "shown" : "hidden")}, at {t.localPosition}, turned "
+                + $"({Angle(turn.x)}, {Angle(turn.y)}, {Angle(turn.z)})"
+                + $", under {(t.parent == null ? "the scene" : t.parent.name)}"
+            };
+            if (obj.GetComponent<Image>() is Image image)
+                line.Add($"sprite {image.sprite?.name ?? "none"}, alpha {Number(image.color.a)}");
+            if (obj.GetComponent<RawImage>() is RawImage raw)
+                line.Add($"texture {raw.texture?.name ?? "none"}, alpha {Number(raw.color.a)}");
+            if (obj.GetComponent<MeshRenderer>() is MeshRenderer renderer)
+                line.Add($"material {renderer.material?.name ?? "none"}, "
+                    + $"texture {renderer.material?.GetTexture("_MainTex")?.name ?? "none"}");
+            if (obj.GetComponent<Light>() is Light light)
+                line.Add($"light ({Number(light.color.r)}, {Number(light.color.g)}, {Number(light.color.b)})");
+            if (obj.GetComponent<Camera>() is Camera camera)
+                line.Add("camera " + (camera.enabled && obj.activeInHierarchy ? "on" : "off"));
+            foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>(true))
+                if (source.gameObject == obj)
+                    line.Add($"audio {source.clip?.name ?? "none"}, volume {Number(source.volume)}, "
+                        + (source.isPlaying ? "playing" : Engine.IsPaused(source) ? "paused" : "stopped"));
+            lines.Add(string.Join("; ", line));
+        }
+        return lines.Count > 0 ? string.Join("\n", lines) : $"nothing named {name}";
+    }
+
+    static string Number(float value) => value.ToString("F2", CultureInfo.InvariantCulture);
+
+    /// <summary>An angle in [0, 360) to one decimal, without a minus zero or 360.0.</summary>
+    static string Angle(float degrees) => (Math.Round(degrees, 1) % 360 + 0.0).ToString("F1", CultureInfo.InvariantCulture);
+
     /// <summary>The first enabled T on an active object of that name (any case).</summary>
     static T Find<T>(string name) where T : Behaviour
     {
@@ -143,7 +190,10 @@ public static class Commands
         return Enum.TryParse(name, true, out key) && !char.IsDigit(name[0]) && Enum.IsDefined(key);
     }
 
-    /// <summary>The texts on screen (all, or the new and changed ones), then the engine's log.</summary>
+    /// <summary>
+    /// The texts on screen (all, or the new and changed ones), then the engine's log, then the
+    /// camera that shows the picture when it is another one than at the last output.
+    /// </summary>
     static string Report(bool all)
     {
         var lines = new List<string>();
@@ -160,6 +210,9 @@ public static class Commands
         shown = now;
         lines.AddRange(Engine.Log);
         Engine.Log.Clear();
+        if (Camera.current is Camera current && !ReferenceEquals(current, view))
+            lines.Add("view " + current.name);
+        view = Camera.current;
         return string.Join("\n", lines);
     }
 }

@@ -109,14 +109,14 @@ internal static class Drones
         var controller = kit.Controller<DroneControllerShmel>();
         kit.Stabilised(controller, kit.CableDetector(false));
         kit.CollisionDetector<CollisionDetectShmel>();
-        // moduleParts: 0 and 1 the jaws, 2 the opposite jaw (turned about local X), 3 the clamp that
-        // is left on the cable, 4 and 5 its latches.
-        var module = Part("Clamp module", kit.Root, new Vector3(0, 0, -0.12f));
+        // moduleParts: 0 and 1 the jaws, 2 the opposite jaw (turned about local X), 3 the clamp
+        // module that is left on the cable, 4 and 5 its latches.
+        var module = Part("Clamp holder", kit.Root, new Vector3(0, 0, -0.12f));
         var parts = new GameObject[6];
         parts[0] = Part("Jaw left", module, new Vector3(0.08f, 0, 0));
         parts[1] = Part("Jaw right", module, new Vector3(-0.08f, 0, 0));
         parts[2] = Part("Jaw back", module, new Vector3(0, -0.08f, 0));
-        parts[3] = Part("Clamp", module, new Vector3(0, 0, -0.05f));
+        parts[3] = Part("Clamp module", module, new Vector3(0, 0, -0.05f));
         parts[4] = Part("Clamp latch front", parts[3], new Vector3(0, 0.04f, 0));
         parts[5] = Part("Clamp latch back", parts[3], new Vector3(0, -0.04f, 0));
         foreach (int i in new[] { 0, 1 })

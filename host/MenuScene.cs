@@ -136,9 +136,8 @@ internal static class MenuScene
         eyeOpen.AddComponent<Image>();
         eyeShut.AddComponent<Image>();
 
-        // A root object, so that DontDestroyOnLoad keeps it over the map while it loads.
-        GameObject loading = Ui("Loading page", null);
-        loading.AddComponent<Canvas>();
+        // Over the other pages (the canvas's last child) while the map loads.
+        GameObject loading = Ui("Loading page", root);
         loading.AddComponent<RawImage>();
         GameObject logo = Ui("Loading logo", loading.transform);
         logo.AddComponent<Image>();

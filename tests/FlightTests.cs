@@ -214,7 +214,7 @@ public class FlightTests
     {
         using var sim = new Sim("Railway", ("DroneIndex", 5));
         var drone = Drone().GetComponent<DroneControllerShmel>();
-        GameObject clamp = Sim.Obj("Clamp");
+        GameObject clamp = Sim.Obj("Clamp module");
         sim.Do("key Space");
         Assert.False(drone.moduleIsActive);
         PutOnCable(sim, -120f);

@@ -147,6 +147,9 @@ namespace UnityEngine
             return result;
         }
 
+        // Unity's isPlaying is false for a paused source as for a stopped one; the host tells them apart.
+        public static bool IsPaused(AudioSource source) => source.paused;
+
         public static void Run(float seconds)
         {
             int frames = Math.Max(1, (int)Math.Ceiling(seconds / FrameTime - 1e-4));

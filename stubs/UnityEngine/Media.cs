@@ -112,7 +112,7 @@ namespace UnityEngine
         public float minDistance { get; set; } = 1f;
 
         // Playing until stopped: the stand-in plays no sound, so a clip has no length.
-        bool playing, paused;
+        internal bool playing, paused;
 
         public bool isPlaying => playing && !paused;
 
