@@ -23,7 +23,12 @@ public static class Commands
         string verb = words[0].ToLowerInvariant();
         try
         {
-            return Run(verb, words.Length > 1 ? words[1].Trim() : "") ?? Report(verb == "show");
+            string message = Run(verb, words.Length > 1 ? words[1].Trim() : "");
+            // A scene loaded on the command's last frame is printed as its first frame shows it,
+            // after its scripts' Start.
+            if (Game.LoadedFrame == Time.frameCount)
+                Engine.Frame();
+            return message ?? Report(verb == "show");
         }
         catch (Exception e)
         {

@@ -26,7 +26,7 @@ namespace UnityEngine
             get => scale;
             set => scale = value < 0 ? 0 : value;
         }
-        internal static int frameCount;
+        public static int frameCount { get; private set; }
 
         internal static void BeginFrame(float frameTime)
         {
