@@ -103,6 +103,8 @@ public class DroneControllerMuha : MonoBehaviour
         targetHeight = transform.position.y - 0.01f;
         startHeight = transform.position.y;
         startPosition = transform.position;
+        oldPosition[0] = transform.position.x;
+        oldPosition[1] = transform.position.z;
 
         switch (flightMode)
         {
@@ -259,6 +261,8 @@ public class DroneControllerMuha : MonoBehaviour
                 // Yaw is zeroed during the gesture so holding the stick does not turn the drone.
                 yaw = 0;
             }
+            else
+                armTime = 0;
         }
         else
         {

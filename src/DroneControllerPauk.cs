@@ -118,6 +118,8 @@ public class DroneControllerPauk : MonoBehaviour
         targetHeight = transform.position.y - 0.01f;
         startHeight = transform.position.y;
         startPosition = transform.position;
+        oldPosition[0] = transform.position.x;
+        oldPosition[1] = transform.position.z;
         switch (flightMode)
         {
             case 0:
@@ -284,6 +286,7 @@ public class DroneControllerPauk : MonoBehaviour
                 yaw = 0;
 
             }
+            else { armTime = 0; }
         }
         else
         {

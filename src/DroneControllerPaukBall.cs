@@ -73,6 +73,8 @@ public class DroneControllerPaukBall : MonoBehaviour
         targetHeight = transform.position.y-0.01f;
         startHeight = transform.position.y;
         startPosition = transform.position;
+        oldPosition[0] = transform.position.x;
+        oldPosition[1] = transform.position.z;
         switch (flightMode)
         {
             case 0: // ALT
@@ -225,6 +227,10 @@ public class DroneControllerPaukBall : MonoBehaviour
                 // The gesture's yaw is cleared so FixedUpdate does not spin the drone while it is
                 // held.
                 yaw = 0;
+            }
+            else
+            {
+                armTime = 0;
             }
         }
         else if(armTime !=0)

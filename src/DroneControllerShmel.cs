@@ -127,6 +127,8 @@ public class DroneControllerShmel : MonoBehaviour
         targetHeight = transform.position.y - 0.01f;
         startHeight = transform.position.y;
         startPosition = transform.position;
+        oldPosition[0] = transform.position.x;
+        oldPosition[1] = transform.position.z;
         
         switch (flightMode)
         {
@@ -274,6 +276,8 @@ public class DroneControllerShmel : MonoBehaviour
                 // Zeroed so that holding the gesture does not also spin the drone.
                 yaw = 0f;
             }
+            else
+                armTime = 0f;
         }
         else if (armTime != 0f)
         {

@@ -118,6 +118,8 @@ public class DroneControllerStrekoza : MonoBehaviour
         targetHeight = transform.position.y - 0.01f;
         startHeight = transform.position.y;
         startPosition = transform.position;
+        oldPosition[0] = transform.position.x;
+        oldPosition[1] = transform.position.z;
         switch (flightMode)
         {
             case 0:
@@ -276,6 +278,7 @@ public class DroneControllerStrekoza : MonoBehaviour
                 yaw = 0;
 
             }
+            else { armTime = 0; }
         }
         else
         {

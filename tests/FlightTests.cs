@@ -83,6 +83,9 @@ public class FlightTests
         using var sim = new Sim("Railway");
         var drone = Drone().GetComponent<DroneControllerStrekoza>();
         Vector3 start = drone.transform.position;
+        // The first speed sample (after 0.2 s) is measured from the spawn point, not from (0, 0).
+        sim.Do("wait 0.3");
+        Assert.Equal("0.0m/s", Sim.Text("Speed"));
         sim.Arm();
         Assert.True(drone.isArm);
         sim.Do("axis Throttle 1", "wait 2", "axis Throttle 0", "wait 3");
@@ -123,6 +126,11 @@ public class FlightTests
         Assert.True(drone.isArm);
         sim.Do("wait 0.6");
         Assert.False(drone.isArm);
+        // Letting the stick go restarts the count: 0.5 s, a pause, then 2.6 s more does not arm.
+        sim.Do("axis Yaw 1", "wait 0.5", "axis Yaw 0", "wait 5", "axis Yaw 1", "wait 2.6");
+        Assert.False(drone.isArm);
+        sim.Do("wait 0.5");
+        Assert.True(drone.isArm);
     }
 
     [Fact]
