@@ -145,7 +145,7 @@ internal static class MenuScene
 
         menu.Set("flyPage", new[] { fly.gameObject }).Set("settingsPage", new[] { settings.gameObject })
             .Set("infPage", new[] { info.gameObject }).Set("profilePage", new[] { profile.gameObject })
-            .Set("calibratePage", channels).Set("graphicsSettings", graphics).Set("audioSettings", audio)
+            .Set("graphicsSettings", graphics).Set("audioSettings", audio)
             .Set("controllerSettings", controller).Set("freeFlightPage", free.gameObject)
             .Set("missionFlightPage1", missions1.gameObject).Set("missionFlightPage2", missions2.gameObject)
             .Set("loadingPage", loading).Set("loadingLogo", logo)

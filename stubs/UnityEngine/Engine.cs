@@ -43,7 +43,7 @@ namespace UnityEngine
 
         public static readonly List<string> Log = new List<string>();
         public static bool QuitRequested { get; internal set; }
-        public static float FrameTime { get; set; } = 0.02f;
+        public static float FrameTime { get; } = 0.02f;
 
         public static void Reset(string persistentDataPath)
         {
@@ -66,7 +66,6 @@ namespace UnityEngine
             activeIndex = -1;
             pendingLoad = -1;
             Time.ResetClock();
-            FrameTime = 0.02f;
             held.Clear();
             down.Clear();
             up.Clear();
@@ -93,7 +92,6 @@ namespace UnityEngine
         {
             var early = new List<MethodInfo>();
             var before = new List<MethodInfo>();
-            var after = new List<MethodInfo>();
             foreach (Type type in scripts.GetTypes())
             {
                 foreach (MethodInfo m in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -102,7 +100,6 @@ namespace UnityEngine
                     if (attribute == null || m.GetParameters().Length != 0) continue;
                     switch (attribute.loadType)
                     {
-                        case RuntimeInitializeLoadType.AfterSceneLoad: after.Add(m); break;
                         case RuntimeInitializeLoadType.BeforeSceneLoad: before.Add(m); break;
                         default: early.Add(m); break;
                     }
@@ -111,7 +108,6 @@ namespace UnityEngine
             foreach (MethodInfo m in early) RunInit(m);
             foreach (MethodInfo m in before) RunInit(m);
             LoadNow(firstScene);
-            foreach (MethodInfo m in after) RunInit(m);
             ThrowErrors();
         }
 
@@ -417,30 +413,17 @@ namespace UnityEngine
             return result;
         }
 
-        internal static GameObject FindByName(string path)
+        internal static GameObject FindByName(string name)
         {
-            if (string.IsNullOrEmpty(path)) return null;
-            bool rooted = path[0] == '/';
-            string[] parts = path.Trim('/').Split('/');
-            string last = parts[parts.Length - 1];
+            if (string.IsNullOrEmpty(name)) return null;
             foreach (GameObject go in objects)
-            {
-                if (go.destroyed || go.owner == PrefabOwner || go.name != last || !go.activeInHierarchy) continue;
-                Transform t = go.transform;
-                bool match = true;
-                for (int i = parts.Length - 2; i >= 0 && match; i--)
-                {
-                    t = t.parentField;
-                    match = t != null && t.go.name == parts[i];
-                }
-                if (match && (!rooted || t.parentField == null)) return go;
-            }
+                if (!go.destroyed && go.owner != PrefabOwner && go.name == name && go.activeInHierarchy) return go;
             return null;
         }
 
         // ---- Instantiate ----
 
-        internal static Object Clone(Object original, Transform parent, (Vector3 position, Quaternion rotation)? pose)
+        internal static Object Clone(Object original, Transform parent)
         {
             if (original is null || original.destroyed)
                 throw new ArgumentException("The Object you want to instantiate is null.");
@@ -463,11 +446,6 @@ namespace UnityEngine
                 foreach (Component c in added) ComponentAdded(c);
                 Transform t = copy.transform;
                 if (parent != null) t.SetParent(parent, false); // keeps the original's local values
-                else if (pose.HasValue)
-                {
-                    t.localPosition = pose.Value.position;
-                    t.localRotation = pose.Value.rotation;
-                }
                 else
                 {
                     t.localPosition = source.transform.position;
@@ -601,8 +579,7 @@ namespace UnityEngine
             if (m == null) return;
             try
             {
-                object result = m.Invoke(s, s.messages.withArgument[(int)kind] ? new[] { argument } : null);
-                if (kind == MsgKind.Start && result is IEnumerator routine) StartCoroutine(s, routine);
+                m.Invoke(s, s.messages.withArgument[(int)kind] ? new[] { argument } : null);
             }
             catch (TargetInvocationException e)
             {
@@ -762,36 +739,11 @@ namespace UnityEngine
         public static bool GetKeyDown(string name) => Engine.KeyDown(KeyFromName(name));
         public static float GetAxis(string axisName) => Engine.Axis(axisName);
 
-        // Unity's key names: "a", "1", "space", "return", "escape", "up", "left shift", "f1", ...
+        // Unity's key names of the letters: "a" to "z".
         static KeyCode KeyFromName(string name)
         {
-            string n = (name ?? "").Trim().ToLowerInvariant();
+            string n = name ?? "";
             if (n.Length == 1 && n[0] >= 'a' && n[0] <= 'z') return KeyCode.A + (n[0] - 'a');
-            if (n.Length == 1 && n[0] >= '0' && n[0] <= '9') return KeyCode.Alpha0 + (n[0] - '0');
-            if (n.Length >= 2 && n[0] == 'f' && int.TryParse(n.Substring(1), out int f) && f >= 1 && f <= 12)
-                return KeyCode.F1 + (f - 1);
-            switch (n)
-            {
-                case "space": return KeyCode.Space;
-                case "return": case "enter": return KeyCode.Return;
-                case "escape": return KeyCode.Escape;
-                case "tab": return KeyCode.Tab;
-                case "backspace": return KeyCode.Backspace;
-                case "delete": return KeyCode.Delete;
-                case "up": return KeyCode.UpArrow;
-                case "down": return KeyCode.DownArrow;
-                case "left": return KeyCode.LeftArrow;
-                case "right": return KeyCode.RightArrow;
-                case "left shift": return KeyCode.LeftShift;
-                case "right shift": return KeyCode.RightShift;
-                case "left ctrl": return KeyCode.LeftControl;
-                case "right ctrl": return KeyCode.RightControl;
-                case "left alt": return KeyCode.LeftAlt;
-                case "right alt": return KeyCode.RightAlt;
-                case "mouse 0": return KeyCode.Mouse0;
-                case "mouse 1": return KeyCode.Mouse1;
-                case "mouse 2": return KeyCode.Mouse2;
-            }
             throw new ArgumentException("Input Key named: " + name + " is unknown");
         }
     }

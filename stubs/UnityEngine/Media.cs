@@ -11,17 +11,11 @@ namespace UnityEngine
     public class Texture : Object
     {
         protected Texture() { }
-        public int width { get; protected set; }
-        public int height { get; protected set; }
     }
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
+        public Texture2D(int width, int height) { }
     }
 
     public sealed class Shader : Object

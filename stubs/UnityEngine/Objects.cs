@@ -50,19 +50,14 @@ namespace UnityEngine
             Engine.SetOwner(go, Engine.KeptOwner);
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object =>
-            (T)Engine.Clone(original, parent, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Engine.Clone(original, null, (position, rotation));
+            (T)Engine.Clone(original, parent);
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectOfType<T>(false);
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object
         {
             List<T> all = Engine.FindAll<T>(includeInactive, true);
             return all.Count > 0 ? all[0] : null;
         }
-        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object =>
             Engine.FindAll<T>(includeInactive, false).ToArray();
     }
@@ -153,19 +148,13 @@ namespace UnityEngine
                 if (c is T t) return t;
             return default;
         }
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in components)
-                if (type.IsInstanceOfType(c)) return c;
-            return null;
-        }
         public bool TryGetComponent<T>(out T component)
         {
             component = GetComponent<T>();
             return component != null;
         }
 
-        // Active objects of the loaded scenes only; "a/b" names a path of object names.
+        // Active objects of the loaded scenes only.
         public static GameObject Find(string name) => Engine.FindByName(name);
     }
 
@@ -177,10 +166,7 @@ namespace UnityEngine
         internal override string GetName() => go != null ? go.name : base.GetName();
         internal override void SetName(string value) { if (go != null) go.name = value; else base.SetName(value); }
         public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string tag) => go.CompareTag(tag);
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
 
         // Engine hooks: after Instantiate copied the fields; when the component turns on/off.
         internal virtual void OnCloned() { }
@@ -212,7 +198,6 @@ namespace UnityEngine
     {
         internal Engine.Messages messages;
 
-        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName)
         {
             var method = Engine.FindMethod(GetType(), methodName);
@@ -318,20 +303,12 @@ namespace UnityEngine
             return children[index];
         }
 
-        // A child by name, or a path "a/b" below this transform.
+        // A child by name.
         public Transform Find(string n)
         {
-            Transform t = this;
-            foreach (string part in n.Split('/'))
-            {
-                if (part.Length == 0) continue;
-                Transform next = null;
-                foreach (Transform c in t.children)
-                    if (c.go.name == part) { next = c; break; }
-                if (next == null) return null;
-                t = next;
-            }
-            return t;
+            foreach (Transform c in children)
+                if (c.go.name == n) return c;
+            return null;
         }
 
         internal bool IsChildOf(Transform other)

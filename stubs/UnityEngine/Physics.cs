@@ -126,7 +126,6 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get; }
         // The other's rigidbody object when it has one, else the other collider's object.
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
-        public Transform transform => gameObject.transform;
     }
 
     internal static class PhysicsWorld

@@ -171,7 +171,6 @@ namespace UnityEngine
         public int width;
         public int height;
         public int refreshRate;
-        public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
     }
 
     public static class Screen
@@ -190,7 +189,6 @@ namespace UnityEngine
         public static Resolution[] resolutions => (Resolution[])modes.Clone();
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = refresh };
 
-        public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen, 0);
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
         {
             Screen.width = width;
