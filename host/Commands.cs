@@ -131,6 +131,7 @@ public static class Commands
     static string Look(string name)
     {
         var lines = new List<string>();
+        AudioSource[] sources = UnityEngine.Object.FindObjectsOfType<AudioSource>(true);
         foreach (GameObject obj in Engine.SceneObjects())
         {
             if (!string.Equals(obj.name, name, StringComparison.OrdinalIgnoreCase))
@@ -154,7 +155,7 @@ public static class Commands
                 line.Add($"light ({Number(light.color.r)}, {Number(light.color.g)}, {Number(light.color.b)})");
             if (obj.GetComponent<Camera>() is Camera camera)
                 line.Add("camera " + (camera.enabled && obj.activeInHierarchy ? "on" : "off"));
-            foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>(true))
+            foreach (AudioSource source in sources)
                 if (source.gameObject == obj)
                     line.Add($"audio {source.clip?.name ?? "none"}, volume {Number(source.volume)}, "
                         + (source.isPlaying ? "playing" : Engine.IsPaused(source) ? "paused" : "stopped"));
@@ -215,9 +216,10 @@ public static class Commands
         shown = now;
         lines.AddRange(Engine.Log);
         Engine.Log.Clear();
-        if (Camera.current is Camera current && !ReferenceEquals(current, view))
+        Camera current = Camera.current;
+        if (current is not null && !ReferenceEquals(current, view))
             lines.Add("view " + current.name);
-        view = Camera.current;
+        view = current;
         return string.Join("\n", lines);
     }
 }
