@@ -67,7 +67,7 @@ public class FreeCameraController : MonoBehaviour
             {
                 // The camera currently rendering is disabled and remembered, so the next press
                 // re-enables that same camera.
-                lastCamera = Camera.current.gameObject;
+                lastCamera = Camera.allCameras[0].gameObject;
                 lastCamera.SetActive(false);
                 GetComponent<Camera>().enabled = true;
             }

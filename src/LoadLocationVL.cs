@@ -140,21 +140,21 @@ public class LoadLocationVL : MonoBehaviour
 
     void IceUpdate()
     {
-        if (Camera.current != null)
+        if (Camera.allCameras.Length > 0)
         {
             for (int i = 0; i < 5; i++)
             {
                 // The span in the camera's band gets the plain cable material and its ice object
                 // is shown. Every other span gets the ice material and its ice object is hidden.
                 // cables and ices need at least five entries.
-                if (Camera.current.transform.position.z < iceZone[i] & Camera.current.transform.position.z >= iceZone[i + 1])
+                if (Camera.allCameras[0].transform.position.z < iceZone[i] & Camera.allCameras[0].transform.position.z >= iceZone[i + 1])
                 {
                     cables[i].GetComponent<MeshRenderer>().material = cable;
                     ices[i].SetActive(true);
                     
                     for (int j = 0; j < 5; j++)
                     {
-                        if(cables[j].GetComponent<MeshRenderer>().material != ice & j != i)
+                        if(cables[j].GetComponent<MeshRenderer>().sharedMaterial != ice & j != i)
                         {
                             cables[j].GetComponent<MeshRenderer>().material = ice;
                             ices[j].SetActive(false);

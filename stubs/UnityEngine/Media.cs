@@ -64,6 +64,7 @@ namespace UnityEngine
     public sealed class MeshRenderer : Component
     {
         public Material material { get; set; } // plain holder: no per-renderer copy is made
+        public Material sharedMaterial => material;
     }
 
     public sealed class Light : Behaviour
@@ -85,6 +86,9 @@ namespace UnityEngine
                 return null;
             }
         }
+
+        // Every enabled camera on an active object of the loaded scenes.
+        public static Camera[] allCameras => Engine.cameras.FindAll(c => c.onState && !c.destroyed).ToArray();
     }
 
     public sealed class AudioClip : Object
