@@ -96,6 +96,8 @@ public class DroneControllerMobula : MonoBehaviour
         {
             transform.position = startPosition;
             transform.localEulerAngles = startRotation;
+            GetComponent<Rigidbody>().velocity = Vector3.zero;
+            GetComponent<Rigidbody>().angularVelocity = Vector3.zero;
         }
         if(Input.GetKeyDown(KeyCode.M))
         {

@@ -171,6 +171,8 @@ public class DroneControllerMuha : MonoBehaviour
             transform.position = startPosition;
             // Reset pose with local Z, the lift axis, pointing up.
             transform.localEulerAngles = new Vector3(-90, 90, 0);
+            GetComponent<Rigidbody>().velocity = Vector3.zero;
+            GetComponent<Rigidbody>().angularVelocity = Vector3.zero;
         }
         // Camera 0 only: tilt is limited to -89..30 and pan to -150..150, both at 30°/s.
         if (Input.GetKey(KeyCode.S) & cameraAngleX > -89 & activeCamera == 0)

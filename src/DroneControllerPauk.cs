@@ -199,6 +199,8 @@ public class DroneControllerPauk : MonoBehaviour
         {
             transform.position = startPosition;
             transform.localEulerAngles = new Vector3(-90, 90, 0);
+            GetComponent<Rigidbody>().velocity = Vector3.zero;
+            GetComponent<Rigidbody>().angularVelocity = Vector3.zero;
         }
         // Cycles 0, 1, 0 and recaptures the hold targets so the new mode holds where the drone is
         // now.

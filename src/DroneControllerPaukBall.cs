@@ -144,6 +144,8 @@ public class DroneControllerPaukBall : MonoBehaviour
         {
             transform.position = startPosition;
             transform.localEulerAngles = new Vector3(-90f, 90f, 0f);
+            GetComponent<Rigidbody>().velocity = Vector3.zero;
+            GetComponent<Rigidbody>().angularVelocity = Vector3.zero;
         }
         if (Input.GetKeyDown(KeyCode.M))//Переключение режимов
         {

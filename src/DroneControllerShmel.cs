@@ -206,6 +206,8 @@ public class DroneControllerShmel : MonoBehaviour
             transform.position = startPosition;
             // With this orientation local Z points up.
             transform.localEulerAngles = new Vector3(-90, 90, 0);
+            GetComponent<Rigidbody>().velocity = Vector3.zero;
+            GetComponent<Rigidbody>().angularVelocity = Vector3.zero;
         }
 
         if (Input.GetKeyDown(KeyCode.M))

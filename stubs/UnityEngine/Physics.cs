@@ -11,6 +11,7 @@ namespace UnityEngine
         public float drag { get; set; }
         public bool useGravity { get; set; } = true;
         public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; } // held only
         public Vector3 centerOfMass { get; set; } // held only: bodies never turn by themselves
         public Vector3 worldCenterOfMass => transform.position + transform.rotation * centerOfMass;
 
