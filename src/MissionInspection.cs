@@ -106,8 +106,8 @@ public class MissionInspection : MonoBehaviour
                 // off.
                 if (Vector3.Distance(drone.transform.position, new Vector3(-77.397f, drone.transform.position.y, 9.466f)) < 0.3f & drone.transform.position.y < -0.7f & !drone.GetComponent<DroneControllerStrekoza>().isArm)
                 {
-                    // Recorded once. The mission ends 1 s after the first frame all three
-                    // conditions held, checked on a frame where they still hold.
+                    // Recorded on the first frame all three conditions hold and cleared when one
+                    // fails, so the mission ends once they have held for 1 s.
                     if (landTime == 0)
                     {
                         landTime = Time.time;
@@ -118,6 +118,7 @@ public class MissionInspection : MonoBehaviour
                         updateText();
                     }
                 }
+                else { landTime = 0; }
                 break;
         }
 

@@ -78,7 +78,8 @@ public class MissionOneScan : MonoBehaviour
                     drone.GetComponent<DroneControllerStrekoza>().isArm == false)
                 {
                     // landTime stays 0 until the first frame that meets the landing condition, and
-                    // then holds that moment. The step ends one second later.
+                    // then holds that moment until the condition fails. The step ends one second
+                    // later.
                     if (landTime == 0)
                     {
                         landTime = Time.time;
@@ -90,6 +91,7 @@ public class MissionOneScan : MonoBehaviour
                         updateText();
                     }
                 }
+                else { landTime = 0; }
                 break;
         }
         

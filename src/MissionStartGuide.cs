@@ -193,9 +193,8 @@ public class MissionStartGuide : MonoBehaviour
             case 14:
                 if (drone.transform.position.y - drone.GetComponent<DroneControllerStrekoza>().startHeight < 0.1f)
                 {
-                    // landTime is set once, on the first frame within 0.1 m of startHeight, and is
-                    // not reset. The step ends 1 s after that moment, on a frame where the drone
-                    // is still that low.
+                    // landTime is set on the first frame within 0.1 m of startHeight and cleared
+                    // when the drone rises above it, so the step ends after 1 s spent that low.
                     if (landTime == 0)
                     {
                         landTime = Time.time;
@@ -206,6 +205,7 @@ public class MissionStartGuide : MonoBehaviour
                         updateText();
                     }
                 }
+                else { landTime = 0; }
                 break;
         }
     }

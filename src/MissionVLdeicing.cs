@@ -69,8 +69,8 @@ public class MissionVLdeicing : MonoBehaviour
                     drone.transform.position.y < 0.5f &
                     drone.GetComponent<DroneControllerPauk>().isArm == false)
                 {
-                    // landTime is set on the first qualifying frame. The mission ends once a full
-                    // second has passed since then.
+                    // landTime is set on the first qualifying frame and cleared when the drone no
+                    // longer qualifies. The mission ends once a full second has passed since then.
                     if (landTime == 0)
                     {
                         landTime = Time.time;
@@ -82,6 +82,7 @@ public class MissionVLdeicing : MonoBehaviour
                         updateText();
                     }
                 }
+                else { landTime = 0; }
                 break;
         }
         

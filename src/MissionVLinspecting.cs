@@ -71,8 +71,8 @@ public class MissionVLinspecting : MonoBehaviour
                     drone.transform.position.y < 0.5f &
                     drone.GetComponent<DroneControllerStrekoza>().isArm == false)
                 {
-                    // The first qualifying frame stores landTime. The step ends after the drone
-                    // has qualified for one second since then.
+                    // The first qualifying frame stores landTime, and a frame that does not
+                    // qualify clears it. The step ends after one unbroken second.
                     if (landTime == 0)
                     {
                         landTime = Time.time;
@@ -84,6 +84,7 @@ public class MissionVLinspecting : MonoBehaviour
                         updateText();
                     }
                 }
+                else { landTime = 0; }
                 break;
         }
         
