@@ -140,14 +140,15 @@ public class LoadLocationVL : MonoBehaviour
 
     void IceUpdate()
     {
-        if (Camera.allCameras.Length > 0)
+        Camera[] shown = Camera.allCameras;
+        if (shown.Length > 0)
         {
             for (int i = 0; i < 5; i++)
             {
                 // The span in the camera's band gets the plain cable material and its ice object
                 // is shown. Every other span gets the ice material and its ice object is hidden.
                 // cables and ices need at least five entries.
-                if (Camera.allCameras[0].transform.position.z < iceZone[i] & Camera.allCameras[0].transform.position.z >= iceZone[i + 1])
+                if (shown[0].transform.position.z < iceZone[i] & shown[0].transform.position.z >= iceZone[i + 1])
                 {
                     cables[i].GetComponent<MeshRenderer>().material = cable;
                     ices[i].SetActive(true);

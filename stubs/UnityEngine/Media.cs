@@ -77,18 +77,12 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
 
         // The first enabled camera on an active object of the loaded scenes, or null.
-        public static Camera current
-        {
-            get
-            {
-                foreach (Camera c in Engine.cameras)
-                    if (c.onState && !c.destroyed) return c;
-                return null;
-            }
-        }
+        public static Camera current => Engine.cameras.Find(Shown);
 
         // Every enabled camera on an active object of the loaded scenes.
-        public static Camera[] allCameras => Engine.cameras.FindAll(c => c.onState && !c.destroyed).ToArray();
+        public static Camera[] allCameras => Engine.cameras.FindAll(Shown).ToArray();
+
+        static bool Shown(Camera c) => c.onState && !c.destroyed;
     }
 
     public sealed class AudioClip : Object
