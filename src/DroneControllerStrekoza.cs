@@ -186,7 +186,7 @@ public class DroneControllerStrekoza : MonoBehaviour
             joysticLeft.transform.localPosition = new Vector3(Mathf.Clamp(yaw * 100, -50, 50),  Mathf.Clamp(throttle / 1.2f - 50, -50, 50), 0);
             joysticRight.transform.localPosition = new Vector3(Mathf.Clamp(roll * 100 , -50, 50), Mathf.Clamp(pitch * 100, -50, 50), 0);
         }
-        // Only position and rotation are reset; Rigidbody velocity and the arm state are kept.
+        // Position, rotation and Rigidbody velocity are reset; the arm state is kept.
         if (Input.GetKeyDown(KeyCode.R) & !fire.activeSelf)//Вернуться на дрон
         {
             transform.position = startPosition;
