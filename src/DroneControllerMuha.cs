@@ -406,12 +406,12 @@ public class DroneControllerMuha : MonoBehaviour
                 if (Mathf.Abs(targetPointObject.transform.localPosition.x * -100) < 4f)
                     targetRoll = Mathf.Clamp(PID(yPID, targetPointObject.transform.localPosition.x * -100, 2), -50, 50);
 
-                 double targetPitch2 = targetPitch - droneRotation[2];
-                 double targetRoll2 = targetRoll - droneRotation[0];
+                 double pitchError = targetPitch - droneRotation[2];
+                 double rollError = targetRoll - droneRotation[0];
 
                 // No correction within 0.1 of the start height, so a resting drone does not tilt.
                 if (transform.position.y > startHeight + 0.1f)
-                    transform.Rotate((float)targetPitch2 * -0.05f, (float)targetRoll2 * -0.05f, yaw);
+                    transform.Rotate((float)pitchError * -0.05f, (float)rollError * -0.05f, yaw);
             }       
         
 

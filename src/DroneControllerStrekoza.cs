@@ -453,13 +453,13 @@ public class DroneControllerStrekoza : MonoBehaviour
                 targetPitch = Mathf.Clamp(PID(xPID, targetPointObject.transform.localPosition.y * 100, 2), -50, 50);
             if (Mathf.Abs((targetPointObject.transform.localPosition.x * -100)) < 4)
                 targetRoll = Mathf.Clamp(PID(yPID, targetPointObject.transform.localPosition.x * -100, 2), -50, 50);
-            double targetPitchLOL = targetPitch - droneRotation[2];
-            double targetRollLOL = targetRoll - droneRotation[0];
+            double pitchError = targetPitch - droneRotation[2];
+            double rollError = targetRoll - droneRotation[0];
             // No hold correction until the drone is 0.1 above its start height, so it does not
             // tilt on the ground.
             if (transform.position.y > startHeight + 0.1f)//Убираем пропеллер стабилизации тока на земле. При полёте ограничение снимается
             {
-                transform.Rotate((float)targetPitchLOL * -0.05f, (float)targetRollLOL * -0.05f, yaw);
+                transform.Rotate((float)pitchError * -0.05f, (float)rollError * -0.05f, yaw);
             }
 
         }
