@@ -19,13 +19,12 @@ public class LoadLocationHangar : MonoBehaviour
             fpsCounter.SetActive(true);
         }
 
-        GameObject tempDrone = null;
         // DroneIndex picks the prefab, which is spawned as a child of the spawn point.
-        tempDrone = Instantiate(drones[PlayerPrefs.GetInt("DroneIndex", 0)], droneSpawnPoint);
+        GameObject drone = Instantiate(drones[PlayerPrefs.GetInt("DroneIndex", 0)], droneSpawnPoint);
         // MissionID 0 starts no mission; any other id here is MissionStartGuide.
         if (PlayerPrefs.GetInt("MissionID", 0) != 0)
         {
-            missionManager.GetComponent<MissionStartGuide>().drone = tempDrone;
+            missionManager.GetComponent<MissionStartGuide>().drone = drone;
             missionText.SetActive(true);
             // Activated only after drone is assigned, because the manager's Start reads drone as
             // soon as it is enabled.

@@ -63,9 +63,8 @@ public class LoadLocationRailway : MonoBehaviour
             fpsCounter.SetActive(true);
         }
 
-        GameObject tempDrone = null;
         // DroneIndex picks the prefab, which is spawned as a child of the spawn point.
-        tempDrone = Instantiate(drones[PlayerPrefs.GetInt("DroneIndex", 0)], droneSpawnPoint);
+        GameObject drone = Instantiate(drones[PlayerPrefs.GetInt("DroneIndex", 0)], droneSpawnPoint);
         // MissionID 0 starts no mission. ID n uses missionManagers[n - 1]: 1 is MissionLand, 2
         // MissionOneScan, 3 MissionInspection.
         if (PlayerPrefs.GetInt("MissionID", 0) != 0)
@@ -73,13 +72,13 @@ public class LoadLocationRailway : MonoBehaviour
             switch (PlayerPrefs.GetInt("MissionID", 0) - 1)
             {
                 case 0:
-                    missionManagers[PlayerPrefs.GetInt("MissionID", 0) - 1].GetComponent<MissionLand>().drone = tempDrone;
+                    missionManagers[PlayerPrefs.GetInt("MissionID", 0) - 1].GetComponent<MissionLand>().drone = drone;
                     break;
                 case 1:
-                    missionManagers[PlayerPrefs.GetInt("MissionID", 0) - 1].GetComponent<MissionOneScan>().drone = tempDrone;
+                    missionManagers[PlayerPrefs.GetInt("MissionID", 0) - 1].GetComponent<MissionOneScan>().drone = drone;
                     break;
                 case 2:
-                    missionManagers[PlayerPrefs.GetInt("MissionID", 0) - 1].GetComponent<MissionInspection>().drone = tempDrone;
+                    missionManagers[PlayerPrefs.GetInt("MissionID", 0) - 1].GetComponent<MissionInspection>().drone = drone;
                     break;
             }
             missionText.SetActive(true);

@@ -72,10 +72,9 @@ public class LoadLocationVL : MonoBehaviour
             fpsCounter.SetActive(true);
         }
 
-        GameObject drone = null;
         // DroneIndex reads 0, the first prefab, when nothing is stored. The drone is spawned as a
         // child of the spawn point.
-        drone = Instantiate(drones[PlayerPrefs.GetInt("DroneIndex")], droneSpawnPoint);
+        GameObject drone = Instantiate(drones[PlayerPrefs.GetInt("DroneIndex")], droneSpawnPoint);
         
         if ((missionID != 0))
         {
