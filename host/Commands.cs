@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The player's commands (DESIGN.md, "The start"). Each runs in-process and returns what changed on
+/// The player's commands (the README's "Start"). Each runs in-process and returns what changed on
 /// screen: the active texts that are new or changed since the last output, then what the engine
 /// was told (sounds, URLs, scenes, quit), then the camera that shows the picture when it changed.
 /// </summary>

@@ -18,8 +18,8 @@ public class ControllerCalibrate : MonoBehaviour
     private ControllerCalibration saved;
     private bool calibrating;
     // Крайние значения каналов за текущий прогон калибровки.
-    private readonly float[] runMin = new float[4];
-    private readonly float[] runMax = new float[4];
+    private readonly float[] runMin = new float[ControllerCalibration.AxisNames.Length];
+    private readonly float[] runMax = new float[ControllerCalibration.AxisNames.Length];
 
     private void Awake()
     {
