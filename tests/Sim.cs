@@ -33,7 +33,7 @@ public sealed class Sim : IDisposable
     /// <summary>A new start in the same data folder, as the next run of the program.</summary>
     public void Restart(string scene = "Menu")
     {
-        Game.Start(DataPath, Array.IndexOf(new[] { "Menu", "Railway", "Forest", "Gym", "Hangar" }, scene));
+        Game.Start(DataPath, Array.IndexOf(Game.SceneNames, scene));
         Engine.Frame();
         Commands.Execute("show");
     }
